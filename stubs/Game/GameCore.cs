@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 public class GameCore : SingletonBehaviour<GameCore>
 {
-    public enum GameCoreState { Init, InGame, Gameplay }
+    public enum GameCoreState { Init, Gameplay }
 
     public GameCoreState currentCoreState;
     public Player player;

@@ -19,7 +19,7 @@ internal static class World
         var pavilion = Node("Pavilion", PavilionRoot + new Vector3(200f, 0f));
         var forest = Node("Forest", ForestRoot + new Vector3(100f, 0f));
         core.allTeleportPoints = new AllTeleportPoints { AGSavePoint = pavilion, gameFlagDataList = { pavilion, forest } };
-        core.allTeleportPoints.SetLastSaveItem(forest);
+        core.allTeleportPoints.SetLastSaveItem(pavilion);
         core.playerGameData = new PlayerGamePlayData { CurrentGold = 500, CurrentExp = 200 };
         core.deadRecord = new PlayerDeadRecord();
         core.player = Persistent("Yi").AddComponent<Player>();

@@ -336,7 +336,7 @@ namespace NineSolsQoL.Features.Death.RespawnNearDeath {
             if (core.playerGameData.memoryMode.CurrentValue) return "memory mode";
             if (core.IsInLeaderboardChallengeMode) return "leaderboard challenge";
             if (core.tutorialSettings.FindNextTutorialEntry() != null) return "the game respawns you into a tutorial";
-            if (core.currentCoreState != GameCore.GameCoreState.InGame) return $"game state {core.currentCoreState}";
+            if (core.currentCoreState != GameCore.GameCoreState.Gameplay) return $"game state {core.currentCoreState}";
             // Compared by reference, so the same scene loaded again counts as a different level.
             if (death.Level != core.gameLevel) return "the level changed since the death";
             return null;
