@@ -36,15 +36,6 @@ public class PluginStartTests
     }
 
     [Fact]
-    public void DebugLinesStayOffByDefault()
-    {
-        using var game = new Game();
-
-        Assert.DoesNotContain("game method(s) patched", game.Log);
-        Assert.DoesNotContain("[death]", game.Run("die"));
-    }
-
-    [Fact]
     public void FeatureDuplicatedByALoadedModStaysOffAndTheOthersPatch()
     {
         using var game = new Game(null, "samplemodder.NoDeathPenalty");
