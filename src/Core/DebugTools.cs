@@ -24,8 +24,9 @@ internal static class DebugTools
 
     public static void Init(ConfigFile config)
     {
-        // Every load of the plug-in adds the features' sections again.
+        // Every load of the plug-in adds the features' sections again, and watches nothing yet.
         sections.Clear();
+        watchLeft = 0f;
         var section = new ConfigSection(config, "Debug", "--------- Debug ---------", "Debug tools");
         DebugLogging = section.Bind("DebugLogging", false,
             "Write what the features do to the log: deaths and respawns, patched methods, Jin multiplied, teleports." +
@@ -74,7 +75,9 @@ internal static class DebugTools
             }
             catch (Exception e)
             {
-                Log.Error($"[dump] {section.Method.DeclaringType?.Name} failed: {e.GetType().Name}: {e.Message}");
+                // A lambda's method sits in a class nested in the feature's.
+                var owner = section.Method.DeclaringType;
+                Log.Error($"[dump] {(owner?.DeclaringType ?? owner)?.Name} failed: {e.GetType().Name}: {e.Message}");
             }
         }
     }

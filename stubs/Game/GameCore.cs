@@ -38,6 +38,9 @@ public class GameCore : SingletonBehaviour<GameCore>
     {
         UnityEngine.SceneManagement.SceneManager.LoadScene(data.sceneName);
         monsterHpUI.CurrentBossHP = null;
+        // A scene loaded after a death is the respawn: the death penalty applies then.
+        if (player.IsNeedDeathPenalty) _ = playerGameData.PlayerDeathPenalty();
+        player.IsJustDead = false;
         SceneLoaded(World.BuildLevel(data.sceneName));
         player.SetPosition(lastTeleportPoint != null && lastTeleportPoint.sceneName == data.sceneName ? lastTeleportPoint.position
             : data.playerSpawnPosition != null ? data.playerSpawnPosition() : gameLevel.transform.position);

@@ -87,8 +87,6 @@ public class Player : MonoBehaviour
     public void RespawnAtSavePoint()
     {
         var core = GameCore.Instance;
-        if (IsNeedDeathPenalty) _ = core.playerGameData.PlayerDeathPenalty();
-        IsJustDead = false;
         RestoreEverything();
         ChangeState(PlayerStateType.Idle);
         core.TeleportTo(core.allTeleportPoints.LastSavedSavePoint);
