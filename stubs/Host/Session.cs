@@ -92,11 +92,14 @@ public sealed class Session
                 Core.playerGameData.AddGold(10, GoldSourceTag.TransmuteUntoWealth);
                 break;
             case "shop":
-                ShopRows().First().transform.parent.gameObject.SetActive(true);
+                var shop = ShopRows().First().transform.parent.gameObject;
+                shop.SetActive(true);
                 Frames(1);
                 foreach (var row in ShopRows())
                     Print($"shop: {row.name} {(row.bindData.merchandiseType == MerchandiseData.MerchandiseType.ItemToSell ? "sells for" : "costs")} "
                         + $"{row.priceText.text} Jin{(row.bindData.mainMaterial != null ? $", you have {row.bindData.mainMaterial.amount}" : "")}");
+                // The player leaves the shop; its rows can still be traded.
+                shop.SetActive(false);
                 break;
             case "sell":
             case "buy":
@@ -133,7 +136,7 @@ public sealed class Session
             case "attack":
                 player.Parry();
                 Frames((int)MathF.Round(Number(words[2]) * 60f));
-                Print($"An attack from the {words[1]} {words[2]} s after the parry started: {player.ReceiveAttack(20, words[1] == "behind")}");
+                Print($"An attack from {(words[1] == "behind" ? "behind" : "the front")} {words[2]} s after the parry started: {player.ReceiveAttack(20, words[1] == "behind")}");
                 break;
             case "dashattack":
                 player.Dash();
