@@ -18,7 +18,6 @@ public static class Chainloader
 
     public static void Initialize(string gameRootPath)
     {
-        Paths.GameRootPath = gameRootPath;
         Paths.ConfigPath = Directory.CreateDirectory(Path.Combine(gameRootPath, "BepInEx", "config")).FullName;
         Paths.PluginPath = Directory.CreateDirectory(Path.Combine(gameRootPath, "BepInEx", "plugins")).FullName;
         PluginInfos.Clear();
@@ -32,13 +31,13 @@ public static class Chainloader
                        from type in Load(path).GetTypes()
                        let metadata = type.GetCustomAttribute<BepInPlugin>()
                        where metadata != null && !type.IsAbstract && type.IsSubclassOf(typeof(BaseUnityPlugin))
-                       select (type, metadata, path)).ToList();
+                       select (type, metadata)).ToList();
         log.LogInfo($"{plugins.Count} plugins to load");
 
-        foreach (var (type, metadata, path) in plugins)
+        foreach (var (type, metadata) in plugins)
         {
             var name = $"[{metadata.Name} {metadata.Version}]";
-            if (!PluginInfos.TryAdd(metadata.GUID, new PluginInfo { Metadata = metadata, Location = path }))
+            if (!PluginInfos.TryAdd(metadata.GUID, new PluginInfo { Metadata = metadata }))
             {
                 log.LogWarning($"Skipping {name}: {metadata.GUID} is already loaded");
                 continue;

@@ -133,9 +133,10 @@ public abstract class ConfigEntryBase
 public sealed class ConfigEntry<T> : ConfigEntryBase
 {
     internal ConfigEntry(ConfigFile file, T defaultValue, ConfigDescription description)
-        : base(file, typeof(T), defaultValue, description) => DefaultValue = defaultValue;
+        : base(file, typeof(T), defaultValue, description)
+    {
+    }
 
-    public T DefaultValue { get; }
     public T Value { get => (T)BoxedValue; set => BoxedValue = value; }
 }
 

@@ -21,13 +21,11 @@ public class PluginInfo
 {
     public BepInPlugin Metadata { get; internal set; }
     public BaseUnityPlugin Instance { get; internal set; }
-    public string Location { get; internal set; }
 }
 
 // The game's folders; Chainloader.Initialize sets them.
 public static class Paths
 {
-    public static string GameRootPath { get; internal set; }
     public static string ConfigPath { get; internal set; }
     public static string PluginPath { get; internal set; }
 }
@@ -39,7 +37,7 @@ public abstract class BaseUnityPlugin : MonoBehaviour
     {
         var metadata = GetType().GetCustomAttribute<BepInPlugin>();
         Info = Chainloader.PluginInfos.TryGetValue(metadata.GUID, out var info)
-            ? info : new PluginInfo { Metadata = metadata, Location = GetType().Assembly.Location };
+            ? info : new PluginInfo { Metadata = metadata };
         Logger = new ManualLogSource(metadata.Name);
         Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), false, metadata);
     }

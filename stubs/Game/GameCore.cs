@@ -108,7 +108,7 @@ public class ApplicationUIGroupManager : SingletonBehaviour<ApplicationUIGroupMa
 
 public class SceneConnectionPoint
 {
-    public enum CameraPanType { NoPan, Pan }
+    public enum CameraPanType { NoPan }
 
     public class ChangeSceneData
     {

@@ -66,7 +66,7 @@ public class UIControlButton : MonoBehaviour
     public bool IsAllValid => ConditionHelper.IsAllValid(conditions);
 }
 
-public enum PlayerInfoPanelType { Teleport = 0, Inventory = 1 }
+public enum PlayerInfoPanelType { Teleport = 0 }
 
 public class UITabsItem : UIControlButton
 {

@@ -62,7 +62,7 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
     }
 
-    public enum KeyCode { None = 0, F9 = 290 }
+    public enum KeyCode { F9 = 290 }
 
     public static class Input
     {
