@@ -30,7 +30,8 @@ internal static class DebugTools
         var section = new ConfigSection(config, "Debug", "--------- Debug ---------", "Debug tools");
         DebugLogging = section.Bind("DebugLogging", false,
             "Write what the features do to the log: deaths and respawns, patched methods, Jin multiplied, teleports." +
-            " F9 writes every feature's state to the log whatever this says. Off: only the start, warnings and errors");
+            " F9 writes every feature's state, and a slow frame after a respawn a [hitch] line, whatever this says." +
+            " Off: only the start, warnings and errors");
     }
 
     public static void AddDumpSection(Func<GameCore, IEnumerable<string>> describe) => sections.Add(describe);
