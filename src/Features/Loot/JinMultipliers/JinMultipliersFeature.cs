@@ -65,15 +65,15 @@ internal static class JinMultipliersFeature
 
             // Never more than fits under MaxGold, and never less than the game would give.
             var result = Multiply(amount, multiplier, data.CurrentGold);
-            (source == GoldSourceTag.TransmuteUntoWealth
-                ? (Action)(() => Log.Debug($"[jin] Transmute Unto Wealth: {amount} x {multiplier} = {result} Jin"))
-                : (() =>
-                {
-                    // Only coin sources feed the dump counters. Transmute Unto Wealth is logged
-                    // instead.
-                    coinsMultiplied++;
-                    extraJinFromCoins += result - amount;
-                }))();
+            if (source == GoldSourceTag.TransmuteUntoWealth)
+                Log.Debug($"[jin] Transmute Unto Wealth: {amount} x {multiplier} = {result} Jin");
+            else
+            {
+                // Only coin sources feed the dump counters. Transmute Unto Wealth is logged
+                // instead.
+                coinsMultiplied++;
+                extraJinFromCoins += result - amount;
+            }
             return result;
         }
         catch (Exception e)
