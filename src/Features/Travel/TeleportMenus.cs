@@ -31,9 +31,9 @@ internal static class TeleportMenus
 
         // Precondition: core.savePanelUiController is not null. The callers check this, except the
         // dump's Describe.
-        var scene = core.savePanelUiController;
-        var node = scene.CurrentSavePointGameObjectOnScene;
-        var data = scene.CurrentSavePoint;
+        var panel = core.savePanelUiController;
+        var node = panel.CurrentSavePointGameObjectOnScene;
+        var data = panel.CurrentSavePoint;
         // The node must bind exactly the panel's current save point and have a flute cutscene.
         // Otherwise the result is null.
         return node != null && data != null && node.BindingTeleportPoint == data && node.fluteCutScene != null

@@ -50,14 +50,14 @@ internal static class TeleportFromAnyNodeFeature
 
             // the panel's Teleport button needs the tab menu; any other condition must sit under the
             // teleport's tab
-            var onShortcutButton = TeleportMenus.IsOnTeleportButton(condition, core);
-            if (onShortcutButton ? !TeleportMenus.TabMenuAvailable() : !TeleportMenus.IsOnTeleportTab(condition)) return false;
+            var onTeleportButton = TeleportMenus.IsOnTeleportButton(condition, core);
+            if (onTeleportButton ? !TeleportMenus.TabMenuAvailable() : !TeleportMenus.IsOnTeleportTab(condition)) return false;
 
             // The Teleport shows only where the Pavilion button is valid, so this feature adds no
             // destinations of its own.
             if (!TeleportMenus.PavilionButtonValid(core)) return false;
 
-            Log.Debug($"[teleport] the {(onShortcutButton ? "Teleport button" : "Teleport tab")} may show at '{node.name}' (its Pavilion button is shown)");
+            Log.Debug($"[teleport] the {(onTeleportButton ? "Teleport button" : "Teleport tab")} may show at '{node.name}' (its Pavilion button is shown)");
             return true;
         }
         catch (Exception e) { Log.Error($"TeleportFromAnyNode failed, the Teleport stays as the game decides: {e}"); return false; }
