@@ -174,7 +174,7 @@ namespace NineSolsQoL.Features.Death.RespawnNearDeath {
             if (areas.Count > 0) {
                 var fromTrail = NewestTrailPointOutside(core, areas);
                 if (fromTrail != null) {
-                    how = $"outside the boss area";
+                    how = "outside the boss area";
                     return fromTrail;
                 }
             }
